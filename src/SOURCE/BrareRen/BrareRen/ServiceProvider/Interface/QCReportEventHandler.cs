@@ -1,0 +1,4 @@
+namespace Zensaro.CytoIVD.QCHistory
+{
+    public delegate void QCReportEventHandler(object sender, QCReportEventArgs args);
+}
