@@ -2,8 +2,6 @@
 using System.Collections.Generic;
 using System.Xml;
 using Zensaro.Calvin.ArraySetIO;
-using Zensaro.Calvin.Data;
-using Zensaro.CalvinSDK.Utility;
 using System.Linq;
 
 namespace Zensaro.CytoIVD.QCHistory

@@ -5,7 +5,6 @@ using System.IO;
 using System.Xml;
 
 using Zensaro.Data.Calvin;
-using Zensaro.Data.Utility;
 
 using Zensaro.CytoIVD.QCHistory;
 

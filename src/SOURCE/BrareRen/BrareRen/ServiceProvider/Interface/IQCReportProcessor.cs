@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Zensaro.Data.Model;
 
 namespace Zensaro.CytoIVD.QCHistory
 {
