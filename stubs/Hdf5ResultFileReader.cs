@@ -53,7 +53,6 @@ namespace Zensaro.Data.Hdf5
             }
             IH5Attribute attribute = group.Attribute(key);
             CultureInfo invariant = CultureInfo.InvariantCulture;
-            bool signed = attribute.Type.Class == H5DataTypeClass.FixedPoint && attribute.Type.FixedPoint.IsSigned;
             switch (attribute.Type.Class)
             {
                 case H5DataTypeClass.FloatingPoint:
@@ -61,6 +60,7 @@ namespace Zensaro.Data.Hdf5
                         ? attribute.Read<float>().ToString(invariant)
                         : attribute.Read<double>().ToString(invariant);
                 case H5DataTypeClass.FixedPoint:
+                    bool signed = attribute.Type.FixedPoint.IsSigned;
                     switch (attribute.Type.Size)
                     {
                         case 1:
