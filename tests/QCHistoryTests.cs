@@ -80,6 +80,11 @@ namespace Zensaro.CytoIVD.QCHistory.Tests
 
             Assert.Equal(Row(files, "sample.h5", "2026-12-02", "0.125", "PASS"), report.Select(e => e.Value));
             Assert.Empty(errors);
+
+            // snpqc is not in group Meta: the missing value fails its numeric threshold
+            report = Processor(files, files.Hdf5(0.125f, 20), files.QCConfig("less-than", "30", snpqcNode: "Meta"), files.Arr("SB-0042")).ExportQCReport();
+            Assert.Equal(("", "Failed"), (Find(report, "SNPQC").Value, Find(report, "SNPQC").Status));
+            Assert.Equal("FAIL", Find(report, "QC Result").Value);
         }
 
         [Fact]

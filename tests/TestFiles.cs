@@ -38,13 +38,13 @@ namespace Zensaro.CytoIVD.QCHistory.Tests
         }
 
         /// <summary>
-        /// A QC configuration with mapd &lt;= 0.25 and snpqc compared to snpqcValue by snpqcOperator
+        /// A QC configuration with mapd &lt;= 0.25 and snpqc (HDF5 group snpqcNode) compared to snpqcValue by snpqcOperator
         /// </summary>
-        public string QCConfig(string snpqcOperator = "greater-than-equal", string snpqcValue = "15", string arrayType = ArrayType)
+        public string QCConfig(string snpqcOperator = "greater-than-equal", string snpqcValue = "15", string arrayType = ArrayType, string snpqcNode = "QC")
         {
             return Write("qc.xml", "<QCConfiguration arrayType=\"" + arrayType + "\"><thresholds>"
                 + "<threshold ixmelorTag=\"mapd\" propertyURI=\"zensaro:qc/MAPD\" operator=\"less-than-equal\" value=\"0.25\" node=\"QC\"/>"
-                + "<threshold ixmelorTag=\"snpqc\" propertyURI=\"zensaro:qc/SNPQC\" operator=\"" + snpqcOperator + "\" value=\"" + snpqcValue + "\" node=\"QC\"/>"
+                + "<threshold ixmelorTag=\"snpqc\" propertyURI=\"zensaro:qc/SNPQC\" operator=\"" + snpqcOperator + "\" value=\"" + snpqcValue + "\" node=\"" + snpqcNode + "\"/>"
                 + "</thresholds></QCConfiguration>");
         }
 

@@ -582,7 +582,8 @@ namespace Zensaro.CytoIVD.QCHistory
 						}
 
 						double doubleval = 0;
-						double.TryParse(info.ValueInResultFile, out doubleval);
+						if (!double.TryParse(info.ValueInResultFile, out doubleval))
+							doubleval = double.NaN;
 						double doublethres = 0;
 						double.TryParse(info.Threshold, out doublethres);
 
