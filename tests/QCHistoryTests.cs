@@ -108,6 +108,7 @@ namespace Zensaro.CytoIVD.QCHistory.Tests
             QCReportProcessor processor = Processor(files, files.Calvin(0.125f, 20), files.QCConfig(), files.Arr("SB-0042"));
             List<QCEntity> report = processor.ExportQCReport();
 
+            Assert.True(processor.SaveQCReport(files.Path("qc{0}.txt"), null));
             Assert.True(processor.SaveQCReport(files.Path("qc{0}.txt"), report));
             Assert.True(processor.SaveQCReport(files.Path("qc{0}.txt"), report));
 

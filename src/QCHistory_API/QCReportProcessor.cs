@@ -650,7 +650,7 @@ namespace Zensaro.CytoIVD.QCHistory
 
 		private void CheckIsFirstWrite(string strFilePath, List<QCEntity> datasource, string contentversion)
 		{
-			if (!System.IO.File.Exists(strFilePath))
+			if (datasource != null && !System.IO.File.Exists(strFilePath))
 			{
 				string strContent = string.Empty;
 				using (System.IO.FileStream fs = new System.IO.FileStream(strFilePath, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite))
