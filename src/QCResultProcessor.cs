@@ -6,8 +6,6 @@ using System.Xml;
 
 using Zensaro.Data.Calvin;
 
-using Zensaro.CytoIVD.QCHistory;
-
 namespace Zensaro.CytoIVD.QCHistory
 {
     public class QCResultProcessor : IQCResultProcessor
@@ -37,14 +35,14 @@ namespace Zensaro.CytoIVD.QCHistory
         {
             set
             {
-                QCEntity qeCelFilePath = QcEntityList.Find(
+                QCEntity entity = QcEntityList.Find(
                     delegate(QCEntity parameter)
                     {
                         return parameter.DataFrom == DataFrom.ResultsFileName;
                     });
-                if (qeCelFilePath != null)
+                if (entity != null)
                 {
-                    qeCelFilePath.Value = value;
+                    entity.Value = value;
                 }
             }
         }
@@ -102,12 +100,12 @@ namespace Zensaro.CytoIVD.QCHistory
 
             FileStream stream = new FileStream(CYCHPFilePath, FileMode.Open, FileAccess.Read);
             CalvinProcessor.OpenCalvinData(stream, out _calvinData);
-            string s1, s2;
-            if (!FilterHelper.CheckArrayTypeIsMatch(this._calvinData, this.CYCHPFilePath, this.ChasQCConfigFilePath, out s1, out s2))
+            string cychpArrayType, arrayType;
+            if (!FilterHelper.CheckArrayTypeIsMatch(this._calvinData, this.CYCHPFilePath, this.ChasQCConfigFilePath, out cychpArrayType, out arrayType))
             {
                 OnError(new QCReportEventArgs
                 {
-                    Message = string.Format(ConstResource.SelectChasqcconfig, s1),
+                    Message = string.Format(ConstResource.SelectChasqcconfig, cychpArrayType),
                     AppException = null,
                     FunctionInfo = (new StackTrace()).GetFrame(0).GetMethod().Name,
                 });
@@ -127,8 +125,8 @@ namespace Zensaro.CytoIVD.QCHistory
 
         private bool GetQCResult(string qccfile, out XmlNodeList xmlNode)
         {
-            bool ret_bool = true;
-            bool ret_bool1 = true;
+            bool isQCPassed = true;
+            bool compare = true;
             
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
@@ -142,91 +140,91 @@ namespace Zensaro.CytoIVD.QCHistory
                     XmlElement xe = (XmlElement)xmlNd;
                     string paraid = xe.GetAttribute("propertyURI");
                     Double paraValue = Double.Parse(FilterHelper.FilterIdentified(_calvinData, xe.GetAttribute("ixmelorTag")));
-                    int aa = paraid.LastIndexOf('/') + 1;
-                    String name = paraid.Substring(aa, paraid.Length - aa);
+                    int nameStart = paraid.LastIndexOf('/') + 1;
+                    String name = paraid.Substring(nameStart, paraid.Length - nameStart);
                     string QCoperator = name + "-operator";
                     string QCValue = name + "-value";
-                    QCEntity qEnitiy = new QCEntity(name, paraid, "", TypeCode.String, DataFrom.QCCONFIG, "");
+                    QCEntity qcEntity = new QCEntity(name, paraid, "", TypeCode.String, DataFrom.QCCONFIG, "");
                     string compareStr = xe.GetAttribute("operator");
                     double compareValue = Double.Parse(xe.GetAttribute("value"));
                     switch (compareStr)
                     {
                         case "equals":
-                            ret_bool1 = (paraValue == compareValue);
-                            ret_bool = ret_bool1 ? ret_bool : false;
+                            compare = (paraValue == compareValue);
+                            isQCPassed = compare ? isQCPassed : false;
                             break;
                         case "greater-than":
-                            ret_bool1 = (paraValue > compareValue);
-                            ret_bool = ret_bool1 ? ret_bool : false;
+                            compare = (paraValue > compareValue);
+                            isQCPassed = compare ? isQCPassed : false;
                             break;
                         case "greater-than-equal":
-                            ret_bool1 = (paraValue >= compareValue);
-                            ret_bool = ret_bool1 ? ret_bool : false;
+                            compare = (paraValue >= compareValue);
+                            isQCPassed = compare ? isQCPassed : false;
                             break;
                         case "greater-than-equals":
-                            ret_bool1 = (paraValue >= compareValue);
-                            ret_bool = ret_bool1 ? ret_bool : false;
+                            compare = (paraValue >= compareValue);
+                            isQCPassed = compare ? isQCPassed : false;
                             break;
                         case "less-than":
-                            ret_bool1 = (paraValue < compareValue);
-                            ret_bool = ret_bool1 ? ret_bool : false;
+                            compare = (paraValue < compareValue);
+                            isQCPassed = compare ? isQCPassed : false;
                             break;
                         case "less-than-equal":
-                            ret_bool1 = (paraValue <= compareValue);
-                            ret_bool = ret_bool1 ? ret_bool : false;
+                            compare = (paraValue <= compareValue);
+                            isQCPassed = compare ? isQCPassed : false;
                             break;
                         case "less-than-equals":
-                            ret_bool1 = (paraValue <= compareValue);
-                            ret_bool = ret_bool1 ? ret_bool : false;
+                            compare = (paraValue <= compareValue);
+                            isQCPassed = compare ? isQCPassed : false;
                             break;
                         case "not-equals":
-                            ret_bool1 = (paraValue != compareValue);
-                            ret_bool = ret_bool1 ? ret_bool : false;
+                            compare = (paraValue != compareValue);
+                            isQCPassed = compare ? isQCPassed : false;
                             break;
                     }
-                    qEnitiy.Compare = ret_bool1;
-                    qEnitiy.Value = paraValue.ToString();
-                    QcEntityList.Add(qEnitiy);
+                    qcEntity.Compare = compare;
+                    qcEntity.Value = paraValue.ToString();
+                    QcEntityList.Add(qcEntity);
                     
-                    qEnitiy = QcEntityList.Find(
+                    qcEntity = QcEntityList.Find(
                         delegate(QCEntity parameter)
                         {
                             return parameter.Id == QCoperator;
                         });
-                    if (qEnitiy == null)
+                    if (qcEntity == null)
                     {
                         QcEntityList.Add(new QCEntity(QCoperator, QCoperator, compareStr, TypeCode.String, DataFrom.QCCONFIG, ""));
                     }
                     else
                     {
-                        qEnitiy.Value = compareStr;
+                        qcEntity.Value = compareStr;
                     }
-                    qEnitiy = QcEntityList.Find(
+                    qcEntity = QcEntityList.Find(
                         delegate(QCEntity parameter)
                         {
                             return parameter.Id == QCValue;
                         });
-                    if (qEnitiy == null)
+                    if (qcEntity == null)
                     {
                         QcEntityList.Add(new QCEntity(QCValue, QCValue, compareValue.ToString(), TypeCode.String, DataFrom.QCCONFIG, ""));
                     }
                     else
                     {
-                        qEnitiy.Value = compareValue.ToString();
+                        qcEntity.Value = compareValue.ToString();
                     }
                 }
 
             }
-            QCEntity qqEnitiy = QcEntityList.Find(
+            QCEntity qcResult = QcEntityList.Find(
                        delegate(QCEntity parameter)
                        {
                            return parameter.Id == QC_Result;
                        });
-            if (qqEnitiy != null)
+            if (qcResult != null)
             {
-                qqEnitiy.Value = ret_bool?"PASS":"FAIL";
+                qcResult.Value = isQCPassed?"PASS":"FAIL";
             }
-            return ret_bool;
+            return isQCPassed;
         }
         #endregion
 
