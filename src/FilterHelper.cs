@@ -64,16 +64,16 @@ namespace Zensaro.CytoIVD.QCHistory
             cychpbarcode = FilterIdentified(_calvinData, "zensaro-array-barcode");
             //3. Matrix file Barcode
 
-            Zensaro.Calvin.ArraySetIO.ArraySetData ad = new Zensaro.Calvin.ArraySetIO.ArraySetData();
-            Zensaro.Calvin.ArraySetIO.ArraySetParser.Parse(ArrFilePath, ad);
+            Zensaro.Calvin.ArraySetIO.ArraySetData arraySetData = new Zensaro.Calvin.ArraySetIO.ArraySetData();
+            Zensaro.Calvin.ArraySetIO.ArraySetParser.Parse(ArrFilePath, arraySetData);
 
-            for (int i = 0; i < ad.UserAttrIterator.Count(); i++)
+            for (int i = 0; i < arraySetData.UserAttrIterator.Count(); i++)
             {
-                string userattrname = ad.UserAttrIterator.ElementAt(i).Name.ToString();
+                string userattrname = arraySetData.UserAttrIterator.ElementAt(i).Name;
                 if (userattrname.ToLower().Equals("affybarcode"))
                 {
-                    if (ad.UserAttrIterator.ElementAt(i).UserAttrValueIterator.Count() > 0)
-                        barcode = ad.UserAttrIterator.ElementAt(i).UserAttrValueIterator.ElementAt(0);
+                    if (arraySetData.UserAttrIterator.ElementAt(i).UserAttrValueIterator.Count() > 0)
+                        barcode = arraySetData.UserAttrIterator.ElementAt(i).UserAttrValueIterator.ElementAt(0);
                 }
             }
             if (barcode != cychpbarcode) return false;
@@ -82,25 +82,25 @@ namespace Zensaro.CytoIVD.QCHistory
         }
         public static string FilterIdentified(CalvinData _calvinData, string filter)
         {
-            var par = _calvinData.DataHeader.Parameters;
-            foreach (var mm in par)
+            var parameters = _calvinData.DataHeader.Parameters;
+            foreach (var parameter in parameters)
             {
-                if (mm.Name.ToLower().Equals(filter.ToLower()))
+                if (parameter.Name.ToLower().Equals(filter.ToLower()))
                 {
-                    return mm.ValueString;
+                    return parameter.ValueString;
                 }
             }
-            var store = _calvinData.DataHeader.ParentDataHeaders;
-            while (store.Count > 0)
+            var parentHeaders = _calvinData.DataHeader.ParentDataHeaders;
+            while (parentHeaders.Count > 0)
             {
-                foreach (var mm in store[0].Parameters)
+                foreach (var parameter in parentHeaders[0].Parameters)
                 {
-                    if (mm.Name.ToLower().Contains(filter.ToLower()))
+                    if (parameter.Name.ToLower().Contains(filter.ToLower()))
                     {
-                        return mm.ValueString;
+                        return parameter.ValueString;
                     }
                 }
-                store = store[0].ParentDataHeaders;
+                parentHeaders = parentHeaders[0].ParentDataHeaders;
             }
             return string.Empty;
         }
