@@ -1,5 +1,4 @@
 using System;
-using Zensaro.CytoIVD.QCHistory;
 
 namespace Zensaro.CytoIVD.QCHistory
 {

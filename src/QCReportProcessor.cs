@@ -189,9 +189,8 @@ namespace Zensaro.CytoIVD.QCHistory
 		private List<QCEntity> GetEntitysByConfiguration(string qcHistoryConfigFile)
 		{
 			List<QCEntity> retList=new List<QCEntity>(); 
-			string xmlFilePath = qcHistoryConfigFile;
 			XmlDocument xmlDoc = new XmlDocument();
-			xmlDoc.Load(xmlFilePath);
+			xmlDoc.Load(qcHistoryConfigFile);
 			//analysis configuration xml file
 			XmlNode qchistoryNode=xmlDoc.SelectSingleNode("QCHistoryParameters");
 			if (qchistoryNode != null)
@@ -266,7 +265,6 @@ namespace Zensaro.CytoIVD.QCHistory
 							}
 						}
 					}
-					data=null;
 				}
 					
 			}
@@ -479,7 +477,7 @@ namespace Zensaro.CytoIVD.QCHistory
 					{
 						strContent += string.Format("{0}\t", datasource[i].Value);
 					}
-					rw.WriteLine(strContent.ToString());
+					rw.WriteLine(strContent);
 					rw.Flush();
 					rw.Dispose();
 					fs.Close();
@@ -553,8 +551,8 @@ namespace Zensaro.CytoIVD.QCHistory
 					string id = ele.GetAttribute("ixmelorTag");
 					if (!string.IsNullOrEmpty(id))
 					{
-						string node1 = ele.GetAttribute("node");
-						string val = resultFileReader.GetParameterValue(id, node1);
+						string group = ele.GetAttribute("node");
+						string val = resultFileReader.GetParameterValue(id, group);
 						string op = ele.GetAttribute("operator");
 						string value = ele.GetAttribute("value");
 
@@ -664,7 +662,7 @@ namespace Zensaro.CytoIVD.QCHistory
 						strContent += string.Format("{0}\t", item.Name);
 					}
 					rw.WriteLine(ConstResource.QCHistoryLogContentVersion, contentversion);
-					rw.WriteLine(strContent.ToString(), System.Text.Encoding.Unicode);
+					rw.WriteLine(strContent, System.Text.Encoding.Unicode);
 					rw.Flush();
 					rw.Dispose();
 					fs.Close();
